@@ -260,6 +260,8 @@ public class Cave : Level
                         if (GetNeighbors(map[x, y, z]).All(c => c.isActive == true))
                         {
                             map[x, y, z].isActive = false;
+                            // Hidden, yet still solid rock to GetStart, MakeExit and the later checks here.
+                            map[x, y, z].active = true;
                         }
                     }
                 }

@@ -213,6 +213,7 @@ public class Caves : Level
                 for (int z = 0; z < size.z; z++)
                 {
                     map[x, y, z] = Instantiate(cellPrefab, new Vector3(x, y, z), Quaternion.identity, transform);
+                    map[x, y, z].position = new IntVector3(x, y, z);
 
                     if (intMap[x, y, z] == 1)
                     {

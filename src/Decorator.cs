@@ -20,7 +20,20 @@ public class Decorator : MonoBehaviour {
 
 	Vector3[] rotations = new Vector3[] { new Vector3(0, 0, 0), new Vector3(0, 90, 0), new Vector3(0, 180, 0), new Vector3(0, 270, 0) };
 
+	/// <summary>
+	/// By destroyChance, breaks into minChunks to maxChunks - 1 copies of chunkPrefab around the
+	/// decoration, in the level, each scaled within the chunk scale range and tinted chunkColor.
+	/// </summary>
 	public void Damage() {
+		if (Nyx.value < destroyChance) {
+			for (int i = 0, count = Nyx.Range(minChunks, maxChunks); i < count; i++) {
+				GameObject chunk = Instantiate(chunkPrefab, transform.position + Nyx.InsideUnitSphere * 0.5f, Quaternion.identity, Level.level.transform);
+				float scale = Nyx.Range(minChunkScale, maxChunkScale);
+				chunk.transform.localScale = new Vector3(scale, scale, scale);
+				chunk.GetComponent<MeshRenderer>().material.color = chunkColor;
+			}
+			Destroy(gameObject);
+		}
 	}
 
 	/// <summary>

@@ -27,7 +27,7 @@ public class WeaponLaser : MonoBehaviour {
 	/// Restores full width and marks the laser as in use until Update has shrunk it to zero again.
 	/// </summary>
 	public void Initialize(Vector3[] points) {
-		lineRenderer.numPositions = 2;
+		lineRenderer.numPositions = points.Length;
 		lineRenderer.widthCurve = new AnimationCurve (new Keyframe(0, lineWidth));
 		lineRenderer.material.color = GameSettings.playerColor;
 		lineRenderer.SetPositions(points);

@@ -1,0 +1,12 @@
+/// <summary>
+/// The six ways a chunk's exits face.
+/// </summary>
+public enum Direction
+{
+    Up,
+    Down,
+    Left,
+    Right,
+    Forward,
+    Back
+}
