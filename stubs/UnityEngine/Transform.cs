@@ -13,7 +13,11 @@ namespace UnityEngine
         long stamp;
         static long clock;
 
-        void Touch() { stamp = ++clock; }
+        void Touch()
+        {
+            stamp = ++clock;
+            Physics.Moved(this);
+        }
 
         /// <summary>The stand-in's own: grows whenever this transform's or an ancestor's pose, scale or parent changes.</summary>
         internal long WorldStamp
