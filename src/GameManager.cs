@@ -29,6 +29,7 @@ public class GameManager : MonoBehaviour
         sectorName = "";
         paused = false;
         Level.level = null;
+        Exit.exitOpen = false;
         Weapon.lasers = null;
         Weapon.hitIndicators = null;
     }
