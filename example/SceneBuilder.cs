@@ -169,8 +169,6 @@ public static class SceneBuilder
         GameManager manager = Root("Game Manager", scene).AddComponent<GameManager>();
         manager.levelPrefabs = new Level[] { cave, caves, islands, maze };
         manager.weapon = weapons[weapon];
-        // As SetWeapon will make it, so the HUD shows the weapon's health from the first frame.
-        player.maxHealth = manager.weapon.health;
         manager.player = player;
 
         foreach (GameObject g in scene) g.SetActive(true);

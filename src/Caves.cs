@@ -232,17 +232,21 @@ public class Caves : Level
 
         List<IntCuboid> connectedRooms = new List<IntCuboid> { startRoom };
 
-        // There is a single pass in list order, so a room that only touches a later-added room is
-        // missed. rooms[0] is compared with itself and added twice.
-        foreach(IntCuboid r in rooms)
+        // Passes repeat until no room joins, so a room that only touches a later-added room is found
+        // too, and each room is added once.
+        for (int n = 0; n != connectedRooms.Count;)
         {
-            if(connectedRooms.Any(cr => cr.Intersects(r)))
+            n = connectedRooms.Count;
+            foreach(IntCuboid r in rooms)
             {
-                connectedRooms.Add(r);
+                if(!connectedRooms.Contains(r) && connectedRooms.Any(cr => cr.Intersects(r)))
+                {
+                    connectedRooms.Add(r);
+                }
             }
         }
 
-        exitRoom = rooms[rooms.Count - 1];
+        exitRoom = startRoom;
 
         Debug.LogFormat("Connected rooms: {0}", connectedRooms.Count);
 

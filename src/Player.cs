@@ -160,6 +160,7 @@ public class Player : Actor {
     public void Update() {
         if (ControlManager.Pause) {
             GameManager.PauseUnpause();
+            StopAllCoroutines();
             // Pausing cancels any running hit effect and resets visuals and damage immunity, since
             // those coroutines may be left halfway.
             hitTintImage.color = new Color(hitTintImage.color.r, hitTintImage.color.g, hitTintImage.color.b, 0);

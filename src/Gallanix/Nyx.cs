@@ -51,7 +51,8 @@ namespace Gallanix
             get
             {
                 InitializeIfNot();
-                return (float)random.NextDouble();
+                // Scaled so that rounding to float never gives 1.
+                return (float)(random.NextDouble() * 0.9999999);
             }
         }
 
@@ -112,9 +113,9 @@ namespace Gallanix
         public static int Range(int min, int max)
         {
             InitializeIfNot();
-            // Flooring the float draw makes max exclusive, so Range(3, 6) yields 3, 4 or 5.
-            // Negative bounds floor downward, so Range(-2, 0) yields -2 or -1.
-            return (int)Math.Floor(Range((float)min, (float)max));
+            // Flooring the draw, scaled in double so it never rounds up to max, makes max exclusive, so
+            // Range(3, 6) yields 3, 4 or 5. Negative bounds floor downward, so Range(-2, 0) yields -2 or -1.
+            return (int)Math.Floor((double)value * (max - min) + min);
         }
 
         /// <summary>
