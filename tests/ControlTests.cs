@@ -14,19 +14,6 @@ public class ControlTests
     static float Turned(Player p, float yaw) => (Yaw(p) - yaw + 360) % 360;
     static HelixMouseLook Look(Player p) => p.cam.GetComponent<HelixMouseLook>();
 
-    // Scene.Start on Islands, with invertYAxis set before HelixMouseLook.Start reads it.
-    static Player StartInverted()
-    {
-        Host.Clear();
-        Nyx.Initialize(1);
-        GameManager m = SceneBuilder.Build("machinegun");
-        m.levelPrefabs = m.levelPrefabs.Where(l => l.name == "Islands").ToArray();
-        Host.FindAll<InControlManager>().Single().invertYAxis = true;
-        for (int i = 0; i < 3000 && !(Player.player != null && Player.player.gameObject.activeSelf); i++)
-            Host.RunFrames(1);
-        return Player.player;
-    }
-
     [Fact] // job 15
     public void LookTurnsBodyPitchesCameraLocksCursorNotWhilePaused()
     {
@@ -257,7 +244,8 @@ public class ControlTests
     [Fact]
     public void LookInvertsPitchPerInControlAndStillStopsAtNinety()
     {
-        Player p = StartInverted();
+        Scene.Start("machinegun", "Islands", 1, () => Host.FindAll<InControlManager>().Single().invertYAxis = true);
+        Player p = Player.player;
         Scene.Frames(3, ("Mouse Y", 10));
         Assert.Equal(30, Pitch(p), 2); // looks down
         Scene.Frames(3, ("Mouse Y", 25)); // 55, 80, then 105 dropped

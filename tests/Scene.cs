@@ -14,9 +14,9 @@ static class Scene
 {
     /// <summary>
     /// Seeds Nyx, builds the scene for the weapon (its level list cut to the named type, if any) and runs frames
-    /// until GameManager has generated sector 1 and the player stands at its start.
+    /// until GameManager has generated sector 1 and the player stands at its start. setup runs before the first frame.
     /// </summary>
-    public static GameManager Start(string weapon = "machinegun", string level = null, int seed = 1)
+    public static GameManager Start(string weapon = "machinegun", string level = null, int seed = 1, System.Action setup = null)
     {
         Host.Clear();
         Nyx.Initialize(seed);
@@ -25,6 +25,7 @@ static class Scene
         {
             manager.levelPrefabs = manager.levelPrefabs.Where(l => l.name == level).ToArray();
         }
+        setup?.Invoke();
         for (int i = 0; i < 3000 && !Ready; i++)
         {
             Host.RunFrames(1);
