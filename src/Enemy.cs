@@ -53,7 +53,7 @@ public class Enemy : Actor
     }
 
     // Update is called once per frame
-    void Update()
+    protected void Update()
     {
 		if(Level.level != null)
 		{

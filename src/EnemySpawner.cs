@@ -33,6 +33,7 @@ public class EnemySpawner : Enemy {
     }
 
     void Update() {
+        base.Update();
         if (PlayerInLineOfSight(transform.position)) {
             elapsedTime += Time.deltaTime;
 

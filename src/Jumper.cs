@@ -25,6 +25,7 @@ public class Jumper : Enemy {
     }
 
     private void Update() {
+        base.Update();
         if (!GameManager.paused && Player.player != null && PlayerInLineOfSight(transform.position)) {
             transform.LookAt(Player.player.transform);
             // Keeps only the yaw, so the jump force never tilts up or down toward the player.

@@ -16,6 +16,7 @@ public class MeleeEnemy : Enemy {
     private float maxVelocity = 7;
 
     void Update() {
+        base.Update();
         float dist = Vector3.Distance(transform.position, Player.position);
         // The speed cap drops as the player gets closer: at distance 2 it is half of velocityMax,
         // at 1 or less it is 0.

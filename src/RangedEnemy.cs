@@ -17,6 +17,7 @@ public class RangedEnemy : Enemy {
     public AudioClip shootSound;
 
     private void Update() {
+        base.Update();
         if (!GameManager.paused) {
             if (PlayerInLineOfSight(transform.position)) {
                 if (timer < fireRate) {

@@ -316,7 +316,8 @@ namespace UnityEngine
         static void Near(Collider a, List<Collider> found)
         {
             mark++;
-            foreach (List<Collider> list in Cells(Range(a.min, a.max), false))
+            Vector3 pad = new Vector3(contactOffset, contactOffset, contactOffset);
+            foreach (List<Collider> list in Cells(Range(a.min - pad, a.max + pad), false))
                 foreach (Collider c in list)
                     if (c.mark != mark)
                     {
@@ -350,7 +351,7 @@ namespace UnityEngine
             // Moving pairs: sorted along x, each meets only those that start before it ends.
             live.Sort((p, q) => p.min.x.CompareTo(q.min.x));
             for (int i = 0; i < live.Count; i++)
-                for (int j = i + 1; j < live.Count && live[j].min.x <= live[i].max.x; j++)
+                for (int j = i + 1; j < live.Count && live[j].min.x <= live[i].max.x + contactOffset; j++)
                     if (!ReferenceEquals(live[i].body, live[j].body)) Contact(live[i], live[j], events);
 
             var near = new List<Collider>();
@@ -381,6 +382,7 @@ namespace UnityEngine
         static void Contact(Collider a, Collider b, List<(string, Collider, Collider)> events)
         {
             if (!Overlap(a, b, out Vector3 n, out float depth)) return;
+            depth = Math.Max(depth, 0);
             long key = a.id < b.id ? ((long)a.id << 32) | (uint)b.id : ((long)b.id << 32) | (uint)a.id;
             touchingNow.Add(key);
             bool first = !touching.Contains(key);
@@ -418,20 +420,24 @@ namespace UnityEngine
             if (b != null && !ReferenceEquals(b.gameObject, self.gameObject)) b.gameObject.Send(message, arg);
         }
 
-        /// <summary>True when a and b overlap; n points from b toward a, depth is how far to move a along it.</summary>
+        /// <summary>Colliders this close count as touching, as in Unity, so bodies at rest against each other keep
+        /// their contact; only a real overlap pushes.</summary>
+        const float contactOffset = 0.01f;
+
+        /// <summary>True when a and b touch; n points from b toward a, depth is how far to move a along it.</summary>
         static bool Overlap(Collider a, Collider b, out Vector3 n, out float depth)
         {
             n = Vector3.up;
             depth = 0;
             Vector3 d = a.wc - b.wc;
             for (int i = 0; i < 3; i++)
-                if (Math.Abs(d[i]) >= a.wh[i] + b.wh[i]) return false;
+                if (Math.Abs(d[i]) >= a.wh[i] + b.wh[i] + contactOffset) return false;
             if (a.wr >= 0 && b.wr >= 0)
             {
                 float m = d.magnitude;
                 depth = a.wr + b.wr - m;
                 if (m > 1e-6f) n = d / m;
-                return depth > 0;
+                return depth > -contactOffset;
             }
             if (a.wr >= 0 || b.wr >= 0)
             {
@@ -442,7 +448,7 @@ namespace UnityEngine
                 {
                     n = ReferenceEquals(s, a) ? e / m : -e / m;
                     depth = s.wr - m;
-                    return depth > 0;
+                    return depth > -contactOffset;
                 }
             }
             // Boxes (and a sphere whose centre is inside a box): the axis of least overlap.
@@ -456,7 +462,7 @@ namespace UnityEngine
                 n[i] = d[i] >= 0 ? 1 : -1;
             }
             depth = best;
-            return depth > 0;
+            return depth > -contactOffset;
         }
 
         /// <summary>Distance along the ray to the collider; none when the ray starts inside it.</summary>
