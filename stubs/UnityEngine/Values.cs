@@ -189,7 +189,6 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float pitch = 1;
-        public bool loop;
         public float spatialBlend;
         public bool isPlaying { get; private set; }
 
