@@ -134,9 +134,8 @@ namespace UnityEngine
         static HashSet<long> touching = new HashSet<long>(), touchingNow = new HashSet<long>();
         static HashSet<Transform> moved = new HashSet<Transform>(ReferenceEqualityComparer.Instance),
             movedNow = new HashSet<Transform>(ReferenceEqualityComparer.Instance);
-        static bool told;
         static readonly int[] gmin = new int[3], gmax = new int[3];
-        static int nextId, mark, sweep, syncedFrame = -1;
+        static int nextId, mark, sweep;
 
         internal static void Add(Collider c)
         {
@@ -175,7 +174,6 @@ namespace UnityEngine
         /// <summary>The engine's report (from Transform) that a transform's pose, scale or parent changed.</summary>
         internal static void Moved(Transform t)
         {
-            told = true;
             moved.Add(t);
         }
 
@@ -202,7 +200,6 @@ namespace UnityEngine
             moved.Clear();
             gmin[0] = gmin[1] = gmin[2] = int.MaxValue;
             gmax[0] = gmax[1] = gmax[2] = int.MinValue;
-            syncedFrame = -1;
             gravity = new Vector3(0, -9.81f, 0);
         }
 
@@ -280,23 +277,14 @@ namespace UnityEngine
             if (!moves) Grid(c);
         }
 
-        /// <summary>Colliders below moved transforms are brought up to date; new ones are always taken in.
-        /// Until Transform reports moves, every collider is checked once a frame and at each step.</summary>
+        /// <summary>Colliders below moved transforms are brought up to date; new ones are always taken in.</summary>
         static void SyncAll(bool full)
         {
-            if (told)
-            {
-                (moved, movedNow) = (movedNow, moved);
-                foreach (Transform t in movedNow) SyncTree(t, false);
-                movedNow.Clear();
-                // A slow sweep catches shape fields changed on still colliders, which move no transform.
-                for (int n = full ? Math.Min(all.Count, 256) : 0; n > 0; n--) Sync(all[sweep = (sweep + 1) % all.Count]);
-            }
-            else if (full || Time.frameCount != syncedFrame)
-            {
-                syncedFrame = Time.frameCount;
-                for (int i = 0; i < all.Count; i++) Sync(all[i]);
-            }
+            (moved, movedNow) = (movedNow, moved);
+            foreach (Transform t in movedNow) SyncTree(t, false);
+            movedNow.Clear();
+            // At each step a slow sweep catches shape fields changed on still colliders, which move no transform.
+            for (int n = full ? Math.Min(all.Count, 256) : 0; n > 0; n--) Sync(all[sweep = (sweep + 1) % all.Count]);
             for (int i = 0; i < pending.Count; i++) Sync(pending[i]);
             pending.Clear();
         }
