@@ -36,6 +36,7 @@ namespace UnityEngine
             World.starting.Clear();
             World.coroutines.Clear();
             World.destroyQueue.Clear();
+            Camera.all.Clear();
             Time.Reset();
             World.fixedAccumulator = 0;
             Input.pending = Input.current = Input.previous = new Dictionary<string, float>();

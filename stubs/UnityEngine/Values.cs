@@ -121,8 +121,13 @@ namespace UnityEngine
     {
         public float fieldOfView = 60;
 
+        internal static readonly List<Camera> all = new List<Camera>();
+
+        internal override void OnAttach() { all.Add(this); }
+
         /// <summary>The first enabled camera on an active object tagged MainCamera.</summary>
-        public static Camera main => Host.FindAll<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera"));
+        public static Camera main =>
+            all.FirstOrDefault(c => !c.destroyed && c.isEnabled && c.gameObject.activeInHierarchy && c.CompareTag("MainCamera"));
 
         /// <summary>From the camera's position through pixel p, fieldOfView being the vertical angle.</summary>
         public Ray ScreenPointToRay(Vector3 p)
