@@ -197,7 +197,7 @@ public static class SceneBuilder
     /// <summary>A scene root, inactive until Build has wired everything.</summary>
     static GameObject Root(string name, List<GameObject> scene, string tag = "Untagged", int layer = 0)
     {
-        var g = new GameObject(name) { tag = tag, layer = layer };
+        GameObject g = Obj(name, null, 1, tag, layer);
         g.SetActive(false);
         scene.Add(g);
         return g;
