@@ -183,6 +183,7 @@ public class Chunk : MonoBehaviour {
 		// Each chunk gets its own material copy, so SetColor tints only this chunk.
 		mat = new Material(Shader.Find("Unlit/Texture and Color"));
 		mat.CopyPropertiesFromMaterial(material);
+		GetComponent<MeshRenderer>().material = mat;
 
 
 

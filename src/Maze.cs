@@ -62,11 +62,13 @@ public class Maze : Level
             yield return null;
 
             // The path goes on to a free neighbouring position, and ends early if there is none.
+            // Its first step never goes down, so the start keeps a solid floor under it.
             List<Direction> free = new List<Direction>();
             for (int d = 0; d < steps.Length; d++)
             {
                 IntVector3 n = new IntVector3(pos.x + steps[d].x, pos.y + steps[d].y, pos.z + steps[d].z);
-                if (n.x >= 0 && n.y >= 0 && n.z >= 0 && n.x < gridSize.x && n.y < gridSize.y && n.z < gridSize.z && !chunks.Any(c => c.position.Equals(n)))
+                if (n.x >= 0 && n.y >= 0 && n.z >= 0 && n.x < gridSize.x && n.y < gridSize.y && n.z < gridSize.z && !chunks.Any(c => c.position.Equals(n))
+                    && !(chunks.Count == 1 && d == (int)Direction.Down))
                 {
                     free.Add((Direction)d);
                 }

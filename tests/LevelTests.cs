@@ -145,7 +145,7 @@ public class LevelTests
     [Fact]
     public void MazeChunksAlongAPathWithFacingExits()
     {
-        Scene.Start(level: "Maze", seed: 3); // the path steps down, forward, left, back, up
+        Scene.Start(level: "Maze", seed: 3); // the path steps left, forward, left, back, down (its first step once went down)
         var chunks = In<Chunk>();
         Assert.InRange(chunks.Count, 2, ((Maze)Level.level).numChunks);
         Assert.Equal(2 * (chunks.Count - 1), chunks.Sum(c => c.connectedTo.Count));
@@ -162,10 +162,15 @@ public class LevelTests
             var solid = c.cells.Cast<Cell>().Where(x => x.isActive).ToList();
             Assert.Equal(8 * solid.Count, c.GetComponent<MeshFilter>().mesh.vertices.Length);
             Assert.True(c.GetComponent<MeshRenderer>().enabled && solid.All(x => !x.GetComponent<MeshRenderer>().enabled));
-            Assert.Equal(GameSettings.levelColor, c.cells[0, 0, 0].GetComponent<MeshRenderer>().sharedMaterial.color);
+            Assert.Equal(GameSettings.levelColor, c.GetComponent<MeshRenderer>().sharedMaterial.color);
         }
         Assert.True(In<Decorator>().Count > 0 && In<Chest>().Count > 0 && chunks[0].connectedTo.Count == 1);
         Assert.Equal(chunks[0].floorCenter.transform.position, Me.position);
+        IntVector3 f = chunks[0].floorCenter.position;
+        Assert.True(chunks[0].cells[f.x, 0, f.z].isActive);
+        Scene.Frames(60);
+        Vector3 me = Me.position - chunks[0].transform.position;
+        Assert.True(me.x > 0 && me.y > 0 && me.z > 0 && me.x < chunks[0].size.x && me.y < chunks[0].size.y && me.z < chunks[0].size.z);
     }
 
     [Fact]
