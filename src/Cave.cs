@@ -168,9 +168,9 @@ public class Cave : Level
             }
         }
 
-        // The shuffle writes back to the prefab asset array, so the order changes for later levels
-        // too. Index i must line up with each cell's topDecorators.
-        cellPrefab.topDecorators = Nyx.Shuffle(cellPrefab.topDecorators);
+        // One shuffled index order serves every cell, so order[i] is the same decorator type in each
+        // cell's topDecorators, and the prefab asset is left as it is.
+        int[] order = Nyx.Shuffle(Enumerable.Range(0, cellPrefab.topDecorators.Length).ToArray());
         for(int i = 0; i < cellPrefab.topDecorators.Length; i++)
         {
             yield return null;
@@ -186,7 +186,7 @@ public class Cave : Level
                         float val = Noise.Perlin3D((x + offset) / 10f, (y + offset) / 10f, (z + offset) / 10f, 1f);
                         if (!map[x, y, z].hasTopDecorator && val <= decoratorThreshold && map[x, y, z].isActive && !HasNeighborOnTop(map[x, y, z]))
                         {
-                            map[x, y, z].topDecorators[i].gameObject.SetActive(true);
+                            map[x, y, z].topDecorators[order[i]].gameObject.SetActive(true);
                             map[x, y, z].hasTopDecorator = true;
                         }
                     }
@@ -194,7 +194,7 @@ public class Cave : Level
             }
         }
 
-        cellPrefab.bottomDecorators = Nyx.Shuffle(cellPrefab.bottomDecorators);
+        order = Nyx.Shuffle(Enumerable.Range(0, cellPrefab.bottomDecorators.Length).ToArray());
         for (int i = 0; i < cellPrefab.bottomDecorators.Length; i++)
         {
             yield return null;
@@ -208,7 +208,7 @@ public class Cave : Level
                         float val = Noise.Perlin3D((x + offset) / 10f, (y + offset) / 10f, (z + offset) / 10f, 1f);
                         if (!map[x, y, z].hasBottomDecorator && val <= decoratorThreshold && map[x, y, z].isActive && !HasNeighborOnBottom(map[x, y, z]))
                         {
-                            map[x, y, z].bottomDecorators[i].gameObject.SetActive(true);
+                            map[x, y, z].bottomDecorators[order[i]].gameObject.SetActive(true);
                             map[x, y, z].hasBottomDecorator = true;
                         }
                     }
@@ -234,12 +234,14 @@ public class Cave : Level
 
         if (chestCells.Count > 0)
         {
-            // The upper bound has +1, so maxChests itself can be drawn. Repeated choices can hit
-            // the same cell, so fewer chests may be visible.
+            // The upper bound has +1, so maxChests itself can be drawn. Each chest takes a different
+            // cell, so fewer are visible only when there are fewer cells than chests.
             int num = Nyx.Range(minChests + Perk.extraChests, maxChests + 1 + Perk.extraChests);
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < num && chestCells.Count > 0; i++)
             {
-                Nyx.Choice(chestCells).chest.gameObject.SetActive(true);
+                Cell cell = Nyx.Choice(chestCells);
+                chestCells.Remove(cell);
+                cell.chest.gameObject.SetActive(true);
             }
         }
         else

@@ -297,7 +297,7 @@ public class Caves : Level
 
         float offset = Nyx.Range(-100f, 100f);
 
-        cellPrefab.topDecorators = Nyx.Shuffle(cellPrefab.topDecorators);
+        int[] order = Nyx.Shuffle(Enumerable.Range(0, cellPrefab.topDecorators.Length).ToArray());
 
         for (int i = 0; i < cellPrefab.topDecorators.Length; i++)
         {
@@ -312,7 +312,7 @@ public class Caves : Level
                         float val = Noise.Perlin3D((x + offset) / 10f, (y + offset) / 10f, (z + offset) / 10f, 1f);
                         if (!map[x, y, z].hasTopDecorator && val <= decoratorThreshold && map[x, y, z].isActive && !map[x, y + 1, z].active)
                         {
-                            map[x, y, z].topDecorators[i].gameObject.SetActive(true);
+                            map[x, y, z].topDecorators[order[i]].gameObject.SetActive(true);
                             map[x, y, z].hasTopDecorator = true;
                         }
                     }

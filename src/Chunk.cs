@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Linq;
 using Gallanix;
 
 /// <summary>
@@ -284,8 +285,8 @@ public class Chunk : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Candidates are active cells that have open space above and no top decorator, so this belongs
-	/// after PlaceDecorators.
+	/// Candidates are active cells that have open space above, no top decorator and no chest yet, so
+	/// this belongs after PlaceDecorators.
 	/// </summary>
 	public void PlaceChest() {
 		var chests = new List<Cell>();
@@ -293,7 +294,7 @@ public class Chunk : MonoBehaviour {
 		for (int x = 0; x < size.x; x++) {
 			for (int y = 0; y < size.y; y++) {
 				for (int z = 0; z < size.z; z++) {
-					if (cells[x, y, z].isActive && !cells[x, y, z].hasTopDecorator) {
+					if (cells[x, y, z].isActive && !cells[x, y, z].hasTopDecorator && !cells[x, y, z].chest.gameObject.activeSelf) {
 						if (!HasNeighborOnTop(cells[x, y, z])) {
 							chests.Add(cells[x, y, z]);
 						}
@@ -315,7 +316,7 @@ public class Chunk : MonoBehaviour {
 
 		float offset = Nyx.Range(-100f, 100f);
 
-		cellPrefab.topDecorators = Nyx.Shuffle(cellPrefab.topDecorators);
+		int[] order = Nyx.Shuffle(Enumerable.Range(0, cellPrefab.topDecorators.Length).ToArray());
 		for (int l = 0; l < cellPrefab.topDecorators.Length; l++) {
 			offset = Nyx.Range(-100f, 100f);
 			for (int x = 0; x < size.x; x++) {
@@ -324,7 +325,7 @@ public class Chunk : MonoBehaviour {
 						// Dividing by 10 makes noise features span roughly ten cells.
 						float n = Noise.Perlin3D((x + offset)/10f, (y + offset)/10f, (z + offset)/10f, 1);
 						if (!cells[x, y, z].hasTopDecorator && n <= decoratorThreshold && cells[x, y, z].isActive && !HasNeighborOnTop(cells[x, y, z])) {
-							cells[x, y, z].topDecorators[l].gameObject.SetActive(true);
+							cells[x, y, z].topDecorators[order[l]].gameObject.SetActive(true);
 							cells[x, y, z].hasTopDecorator = true;
 						}
 					}
@@ -332,7 +333,7 @@ public class Chunk : MonoBehaviour {
 			}
 		}
 
-		cellPrefab.bottomDecorators = Nyx.Shuffle(cellPrefab.bottomDecorators);
+		order = Nyx.Shuffle(Enumerable.Range(0, cellPrefab.bottomDecorators.Length).ToArray());
 		for (int l = 0; l < cellPrefab.bottomDecorators.Length; l++) {
 			offset = Nyx.Range(-100f, 100f);
 			for (int x = 0; x < size.x; x++) {
@@ -341,7 +342,7 @@ public class Chunk : MonoBehaviour {
 						float n = Noise.Perlin3D((x + offset)/10f, (y + offset)/10f, (z + offset)/10f, 1);
 
 						if (!cells[x, y, z].hasBottomDecorator && n <= decoratorThreshold && cells[x, y, z].isActive && !HasNeighborOnBottom(cells[x, y, z])) {
-							cells[x, y, z].bottomDecorators[l].gameObject.SetActive(true);
+							cells[x, y, z].bottomDecorators[order[l]].gameObject.SetActive(true);
 							cells[x, y, z].hasBottomDecorator = true;
 						}
 					}

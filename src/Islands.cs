@@ -154,7 +154,7 @@ public class Islands : Level
             }
         }
 
-        cellPrefab.topDecorators = Nyx.Shuffle(cellPrefab.topDecorators);
+        int[] order = Nyx.Shuffle(Enumerable.Range(0, cellPrefab.topDecorators.Length).ToArray());
 
         for (int i = 0; i < cellPrefab.topDecorators.Length; i++)
         {
@@ -167,14 +167,14 @@ public class Islands : Level
                     float val = Noise.Perlin2D((x + offset) / 10f, (z + offset) / 10f, 1f);
                     if (!map[x, z].hasTopDecorator && val <= decoratorThreshold && map[x, z].isActive)
                     {
-                        map[x, z].topDecorators[i].gameObject.SetActive(true);
+                        map[x, z].topDecorators[order[i]].gameObject.SetActive(true);
                         map[x, z].hasTopDecorator = true;
                     }
                 }
             }
         }
 
-        cellPrefab.bottomDecorators = Nyx.Shuffle(cellPrefab.bottomDecorators);
+        order = Nyx.Shuffle(Enumerable.Range(0, cellPrefab.bottomDecorators.Length).ToArray());
 
         for (int i = 0; i < cellPrefab.bottomDecorators.Length; i++)
         {
@@ -187,7 +187,7 @@ public class Islands : Level
                     float val = Noise.Perlin2D((x + offset) / 10f, (z + offset) / 10f, 1f);
                     if (!map[x, z].hasBottomDecorator && val <= decoratorThreshold && map[x, z].isActive)
                     {
-                        map[x, z].bottomDecorators[i].gameObject.SetActive(true);
+                        map[x, z].bottomDecorators[order[i]].gameObject.SetActive(true);
                         map[x, z].hasBottomDecorator = true;
                     }
                 }
@@ -209,9 +209,11 @@ public class Islands : Level
         if (chestCells.Count > 0)
         {
             int num = Nyx.Range(minChests + Perk.extraChests, maxChests + 1 + Perk.extraChests);
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < num && chestCells.Count > 0; i++)
             {
-                Nyx.Choice(chestCells).chest.gameObject.SetActive(true);
+                Cell cell = Nyx.Choice(chestCells);
+                chestCells.Remove(cell);
+                cell.chest.gameObject.SetActive(true);
             }
         }
 

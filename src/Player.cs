@@ -174,7 +174,8 @@ public class Player : Actor {
         weaponCam.fieldOfView = cam.fieldOfView = GameSettings.fov;
 
         if (transform.position.y < -100) {
-            // Falling below y = -100 kills the player outright.
+            // Falling below y = -100 kills the player outright, even while invulnerable.
+            canTakeDamage = true;
             TakeDamage(Mathf.Infinity);
         }
     }
@@ -200,7 +201,9 @@ public class Player : Actor {
         // The weapon decides the player's max health, and health is refilled to match.
         maxHealth = weapon.health;
         health = weapon.health;
-        healthScaling.keys[0].value = weapon.health;
+        Keyframe[] keys = healthScaling.keys;
+        keys[0].value = weapon.health;
+        healthScaling.keys = keys;
     }
 
     /// <summary>

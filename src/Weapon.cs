@@ -171,7 +171,7 @@ public class Weapon : MonoBehaviour {
 	/// </summary>
 	public virtual void Reset() {
 		StopAllCoroutines();
-		transform.localRotation = Quaternion.Euler(startRot, 0, 0);
+		transform.localRotation = Quaternion.Euler(startRot, yRot, zRot);
 		transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, startZ);
 		canFire = true;
 	}

@@ -60,7 +60,7 @@ public class LevelTests
             var m = Scene.Start(w, seed: 2);
             Player p = Player.player;
             Assert.IsType(type, p.weapon);
-            Assert.True(p.weapon.transform.parent == p.weaponCam.transform && p.maxHealth == hp && GameManager.sector == 1);
+            Assert.True(p.weapon.transform.parent == p.weaponCam.transform && p.maxHealth == hp && p.healthScaling.keys[0].value == hp && GameManager.sector == 1);
             Assert.Contains(m.levelPrefabs, l => l.name == GameManager.sectorName && l.GetType() == Level.level.GetType());
             Assert.Equal(Level.level.GetStart(), p.transform.position);
             Scene.Frames(1);

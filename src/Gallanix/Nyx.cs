@@ -23,7 +23,7 @@ namespace Gallanix
             random = new System.Random(seed);
             if (logSeed)
             {
-                Debug.Log("Seed");
+                Debug.LogFormat("Seed: {0}", seed);
 
             }
             initialized = true;
