@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Jobs 7-12: player health, experience, weapons, enemy kinds, enemy hit and death, pickups.</summary>
+/// <summary>Player health, experience, weapons, enemy kinds, enemy hit and death, pickups.</summary>
 public class CombatTests
 {
     static float Hp(Actor a) => (float)typeof(Actor).GetField("health", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(a);
@@ -36,7 +36,6 @@ public class CombatTests
 
     static int Count(string prefix) => Host.FindAll<Transform>().Count(t => t.name.StartsWith(prefix));
 
-    // Job 7.
     [Fact]
     public void PlayerHealth_HitsBandsInvulnerabilityHealCapAndDeath()
     {
@@ -82,7 +81,7 @@ public class CombatTests
         Assert.True(p == null);
     }
 
-    // Job 7, the other damageIndicator mode.
+    // The other damageIndicator mode.
     [Fact]
     public void PlayerHealth_TintModeFadesOverlayWithoutGlitch()
     {
@@ -101,7 +100,6 @@ public class CombatTests
         finally { GameSettings.damageIndicator = DamageIndicatorMode.Default; }
     }
 
-    // Job 8.
     [Fact]
     public void Experience_OrbsAddXpAndPendingLevelShowsOnHud()
     {
@@ -115,7 +113,7 @@ public class CombatTests
         Assert.Contains("level: 0 (1!)", Scene.Hud);
     }
 
-    // Fault: one big gain grants several levels, each raising nextLevelXp by floor(log2.171(2.171 + level + levels) * 50).
+    // One big gain grants several levels, each raising nextLevelXp by floor(log2.171(2.171 + level + levels) * 50).
     [Fact]
     public void Experience_LargeGainGrantsSeveralLevels()
     {
@@ -128,7 +126,7 @@ public class CombatTests
         Assert.Equal(3, p.levels);
     }
 
-    // Job 9: machine gun rays (shotMultiplier of them), pooled hit indicators hidden after 0.1 s.
+    // Machine gun rays (shotMultiplier of them), pooled hit indicators hidden after 0.1 s.
     [Fact]
     public void Weapons_MachineGunRaysHitAndIndicatorsArePooled()
     {
@@ -145,7 +143,7 @@ public class CombatTests
         Assert.Equal(2, Weapon.hitIndicators.Count);
     }
 
-    // Job 9: a machine-gunned decoration is damaged (breaks into chunks by its destroyChance).
+    // A machine-gunned decoration is damaged (breaks into chunks by its destroyChance).
     [Fact]
     public void Weapons_MachineGunDamagesDecoration()
     {
@@ -157,7 +155,7 @@ public class CombatTests
         Assert.InRange(Count("Crystal Chunk"), 5, 9);
     }
 
-    // Job 9: twelve shotgun pellets share the damage.
+    // Twelve shotgun pellets share the damage.
     [Fact]
     public void Weapons_ShotgunPelletsShareDamage()
     {
@@ -167,7 +165,7 @@ public class CombatTests
         Assert.Equal(10 - 6, Hp(j));
     }
 
-    // Job 9: the railgun pierces actors up to the first level cell, its laser through every hit point.
+    // The railgun pierces actors up to the first level cell, its laser through every hit point.
     [Fact]
     public void Weapons_RailgunPiercesUpToLevelCell()
     {
@@ -184,7 +182,7 @@ public class CombatTests
         Assert.Equal(new[] { 2.5f, 4.5f, 6.5f }, new[] { 1, 2, 3 }.Select(i => (float)Math.Round(line.GetPosition(i).z - z, 2)));
     }
 
-    // Job 9 and fault: the rocket explodes on contact and hurts actors in its radius, except one a level cell shields.
+    // The rocket explodes on contact and hurts actors in its radius, except one a level cell shields.
     [Fact]
     public void Weapons_RocketBlastHurtsActorsInRadiusUnlessShielded()
     {
@@ -200,7 +198,7 @@ public class CombatTests
         Assert.Empty(Host.FindAll<Rocket>());
     }
 
-    // Fault: recoil blocks firing until it ends (railgun delay 1 s).
+    // Recoil blocks firing until it ends (railgun delay 1 s).
     [Fact]
     public void Weapons_NoSecondShotUntilRecoilEnds()
     {
@@ -212,7 +210,7 @@ public class CombatTests
         Assert.True(j == null);
     }
 
-    // Job 10: a bouncer hurts on contact and bounces away.
+    // A bouncer hurts on contact and bounces away.
     [Fact]
     public void EnemyKinds_BouncerHurtsOnContact()
     {
@@ -223,7 +221,7 @@ public class CombatTests
         Assert.True(b.rigid.velocity.magnitude > 1);
     }
 
-    // Job 10: a jumper in sight faces the player and hops at them.
+    // A jumper in sight faces the player and hops at them.
     [Fact]
     public void EnemyKinds_JumperFacesAndHopsAtPlayer()
     {
@@ -242,7 +240,7 @@ public class CombatTests
         Assert.True(to.magnitude < 2.9f);
     }
 
-    // Job 10 and fault: a melee enemy rolls at the player and hits at most once per hitDelay while touching.
+    // A melee enemy rolls at the player and hits at most once per hitDelay while touching.
     [Fact]
     public void EnemyKinds_MeleeEnemyRollsInAndHitsOncePerDelay()
     {
@@ -255,7 +253,7 @@ public class CombatTests
         Assert.Equal(8, Hp(p));
     }
 
-    // Job 10: a ranged enemy turns to the player and fires projectiles that hurt on contact.
+    // A ranged enemy turns to the player and fires projectiles that hurt on contact.
     [Fact]
     public void EnemyKinds_RangedEnemyTurnsAndShoots()
     {
@@ -271,7 +269,7 @@ public class CombatTests
         Assert.True(shot == null);
     }
 
-    // Job 10: a spawner spins up and launches weaker copies of the other kinds, never of itself.
+    // A spawner spins up and launches weaker copies of the other kinds, never of itself.
     [Fact]
     public void EnemyKinds_SpawnerLaunchesWeakerCopiesOfOtherKinds()
     {
@@ -291,7 +289,7 @@ public class CombatTests
         });
     }
 
-    // Job 11: a hit shrinks and flashes; at zero health score, explosion, corpses, XP orbs, drops and lifesteal.
+    // A hit shrinks and flashes; at zero health score, explosion, corpses, XP orbs, drops and lifesteal.
     [Fact]
     public void EnemyDeath_HitShrinksFlashesThenDeathLeavesRewards()
     {
@@ -322,7 +320,7 @@ public class CombatTests
         Assert.Contains("score: 10", Scene.Hud);
     }
 
-    // Job 11: an enemy leaving the level dies; unseen ones vanish (without reward) once fewer than 3 remain.
+    // An enemy leaving the level dies; unseen ones vanish (without reward) once fewer than 3 remain.
     [Fact]
     public void EnemyDeath_LeavingLevelDiesAndUnseenVanishBelowThree()
     {
@@ -344,7 +342,7 @@ public class CombatTests
         Assert.Equal(10, GameManager.score);
     }
 
-    // Fault: every kind, not only the Bouncer, dies on leaving the level (the kinds' own Update hides Enemy.Update).
+    // Every kind, not only the Bouncer, dies on leaving the level (the kinds' own Update hides Enemy.Update).
     [Fact]
     public void EnemyDeath_EveryKindLeavingLevelDies()
     {
@@ -356,7 +354,7 @@ public class CombatTests
         Assert.Equal(40, GameManager.score);
     }
 
-    // Fault: an actor's heal is capped at max, and it dies once however often it is hit before Destroy takes effect.
+    // An actor's heal is capped at max, and it dies once however often it is hit before Destroy takes effect.
     [Fact]
     public void Actor_HealCappedAndSingleDeath()
     {
@@ -376,7 +374,7 @@ public class CombatTests
         Assert.Equal(1, Count("DeathExplosion"));
     }
 
-    // Job 12: coins add money, health packs heal, drops in sight are pulled in; others flicker near their end and vanish.
+    // Coins add money, health packs heal, drops in sight are pulled in; others flicker near their end and vanish.
     [Fact]
     public void Pickups_CoinsAndHealthPacksPulledInOthersFlickerAndVanish()
     {
@@ -404,7 +402,7 @@ public class CombatTests
         Assert.Contains("money: ¤1", Scene.Hud);
     }
 
-    // Fault: drop chances - Drop's clamped after the perk multiplier; HealthPickup's 0 at full, rising as health falls.
+    // Drop chances - Drop's clamped after the perk multiplier; HealthPickup's 0 at full, rising as health falls.
     [Fact]
     public void Pickups_DropChances()
     {

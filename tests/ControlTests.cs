@@ -6,7 +6,7 @@ using InControl;
 using UnityEngine;
 using Xunit;
 
-// Looking, moving, pause, effects and Nyx (jobs 15-19).
+// Looking, moving, pause, effects and Nyx.
 public class ControlTests
 {
     static float Yaw(Player p) => p.transform.eulerAngles.y;
@@ -14,7 +14,7 @@ public class ControlTests
     static float Turned(Player p, float yaw) => (Yaw(p) - yaw + 360) % 360;
     static HelixMouseLook Look(Player p) => p.cam.GetComponent<HelixMouseLook>();
 
-    [Fact] // job 15
+    [Fact]
     public void LookTurnsBodyPitchesCameraLocksCursorNotWhilePaused()
     {
         Scene.Start("machinegun", "Islands");
@@ -37,7 +37,7 @@ public class ControlTests
         Assert.Equal(340, Pitch(p), 2);
     }
 
-    [Fact] // job 16
+    [Fact]
     public void HelixWalksJumpsCountsJumpsOnHudAndBobs()
     {
         Scene.Start("machinegun", "Islands");
@@ -69,7 +69,7 @@ public class ControlTests
         Assert.Equal(0.5f, p.cam.transform.localPosition.y, 4); // bob rests when still
     }
 
-    [Fact] // job 17
+    [Fact]
     public void CancelPausesTimeEnemiesAndFiringAndResetsHitEffects()
     {
         Scene.Start("machinegun", "Islands");
@@ -97,7 +97,7 @@ public class ControlTests
         Assert.Equal((true, 0f, 0f), reset); // hit effects reset on pausing
     }
 
-    [Fact] // job 18
+    [Fact]
     public void EffectsSkyboxTurnsExplosionTintsAndExpiresLaserThinsScreenShakeIdle()
     {
         Scene.Start("railgun", "Islands");
@@ -149,7 +149,7 @@ public class ControlTests
         new List<int> { 1, 2, 3 }.Choice(), new[] { 4, 5, 6 }.Choice(), weighted.WeightedChoice(),
     };
 
-    [Fact] // job 19
+    [Fact]
     public void NyxReplaysTheSameDrawsForTheSameSeed()
     {
         Nyx.Initialize(9);

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Jobs 1-6, 13, 14 (start, levels, exit, chests, decorations), then faults in the rules they rest on.
+// Start, levels, exit, chests and decorations, then the rules they rest on.
 public class LevelTests
 {
     // Steps in Direction's order: Up, Down, Left, Right, Forward, Back.
