@@ -160,7 +160,7 @@ public class Cave : Level
                     {
                         if (!GetNeighbors(map[x, y, z]).Any(o => o.isActive))
                         {
-                            Enemy enemy = Instantiate(GetEnemy(enemyPrefabs), map[x, y, z].transform.position, Quaternion.identity, transform);
+                            Instantiate(GetEnemy(enemyPrefabs), map[x, y, z].transform.position, Quaternion.identity, transform);
                             enemyCount++;
                         }
                     }

@@ -177,8 +177,6 @@ public class Caves : Level
 
         rooms = new List<IntCuboid>();
 
-        int numRooms = 0;
-
         for (int i = 0; i < maxRooms; i++)
         {
             int w = Nyx.Range(minRoomSize, maxRoomSize);
@@ -194,7 +192,6 @@ public class Caves : Level
             MakeRoom(newRoom);
 
             rooms.Add(newRoom);
-            numRooms++;
             yield return null;
         }
 
@@ -286,7 +283,7 @@ public class Caves : Level
                     {
                         if(Nyx.value < enemyChance)
                         {
-                            Enemy enemy = Instantiate(GetEnemy(enemyPrefabs), map[Nyx.Range(r.x1, r.x2), Nyx.Range(r.y1, r.y2), Nyx.Range(r.z1, r.z2)].transform.position, Quaternion.identity, transform);
+                            Instantiate(GetEnemy(enemyPrefabs), map[Nyx.Range(r.x1, r.x2), Nyx.Range(r.y1, r.y2), Nyx.Range(r.z1, r.z2)].transform.position, Quaternion.identity, transform);
                             enemyCount++;
                         }
                     }

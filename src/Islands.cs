@@ -92,7 +92,7 @@ public class Islands : Level
             {
                 map[x, z] = Instantiate(cellPrefab, new Vector3(x, 0, z), Quaternion.identity, transform);
                 // The map is a 2D grid with one cell per column. Positive noise means land.
-                map[x, z].isActive = map[x, z].isActive = Noise.Perlin2D((x + offset) / 10f, (z + offset) / 10f, 1f) > 0;
+                map[x, z].isActive = Noise.Perlin2D((x + offset) / 10f, (z + offset) / 10f, 1f) > 0;
             }
             yield return null;
         }
@@ -129,7 +129,7 @@ public class Islands : Level
             }
         }
 
-        Instantiate(exitPrefab, Nyx.Choice<Cell>(exitCells).transform.position + Vector3.up, Quaternion.identity, transform);
+        Instantiate(exitPrefab, Nyx.Choice(exitCells).transform.position + Vector3.up, Quaternion.identity, transform);
 
         // Scales size.y to world height after placement, so the Update bounds match the lifted
         // tiles.

@@ -167,7 +167,6 @@ public class Player : Actor {
             canTakeDamage = true;
             mainDigitalGlitch.intensity = weaponDigitalGlitch.intensity =
                 mainAnalogGlitch.colorDrift = mainAnalogGlitch.horizontalShake = mainAnalogGlitch.verticalJump = baseGlitchIntensity;
-            canTakeDamage = true;
         }
 
         jumpIndicator.text = "[" + Utility.Multiply("*", helix.numJumps) + "]";

@@ -10,7 +10,7 @@ public class Railgun : Weapon {
     public override void Fire() {
         if (canFire) {
             Ray ray = Camera.main.ScreenPointToRay(new Vector3(Screen.width / 2f, Screen.height / 2f, 0));
-            RaycastHit[] hits = Physics.RaycastAll(ray, range, layerMask );
+            RaycastHit[] hits = Physics.RaycastAll(ray, range, layerMask);
 
             // RaycastAll returns hits in no set order, so they are sorted nearest first before
             // stopping at the level.
@@ -18,8 +18,8 @@ public class Railgun : Weapon {
             List<Vector3> points = new List<Vector3>();
 
             foreach(RaycastHit hit in hits) {
-                HitIndicator ind = GetHitIndicator(hit.point);
-                GameObject obj = (hit.transform.gameObject);
+                GetHitIndicator(hit.point);
+                GameObject obj = hit.transform.gameObject;
                 points.Add(hit.point);
                 if(obj.CompareTag("Level")) {
                     break;

@@ -20,12 +20,12 @@ public class RocketLauncher : Weapon {
                 direction = hit.point;
             }
             
-            Rocket rocket = Instantiate(projectilePrefab, transform.position, Quaternion.Euler(new Vector3(0, 0, 0)), transform);
+            Rocket rocket = Instantiate(projectilePrefab, transform.position, Quaternion.identity, transform);
             // Spawned as a child so the 2.5 offset is local to the launcher, then re-parented to
             // the level so it doesn't follow the weapon.
             rocket.transform.localPosition = new Vector3(0, 2.5f, 0);
             if (direction == Vector3.zero) {
-                rocket.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
+                rocket.transform.localRotation = Quaternion.identity;
             } else {
                 rocket.transform.rotation = Quaternion.LookRotation(direction - rocket.transform.position);
             }

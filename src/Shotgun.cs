@@ -19,11 +19,11 @@ public class Shotgun : Weapon {
 
     IEnumerator FireShotgun() {
         for (int i = 0; i < shots; i++) {
-            Ray ray = Camera.main.ScreenPointToRay(new Vector3(Screen.width / 2f, Screen.height / 2f, 0) + (Nyx.InsideCircleV3(spread * Perk.spreadMultiplier)));
+            Ray ray = Camera.main.ScreenPointToRay(new Vector3(Screen.width / 2f, Screen.height / 2f, 0) + Nyx.InsideCircleV3(spread * Perk.spreadMultiplier));
             RaycastHit hit;
             if (Physics.Raycast(ray, out hit, range, layerMask)) {
-                HitIndicator ind = GetHitIndicator(hit.point);
-                GameObject obj = (hit.transform.gameObject);
+                GetHitIndicator(hit.point);
+                GameObject obj = hit.transform.gameObject;
                 Actor act = obj.GetComponent<Actor>();
                 if (act != null && !obj.CompareTag("Player")) {
                     // Integer shots divide dmg, so 12 pellets of dmg 6 each deal 0.5.

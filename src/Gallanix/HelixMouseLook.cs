@@ -59,7 +59,7 @@ namespace Gallanix
                 _lookInput = ControlManager.Look;
                 // Operator precedence groups this as (IsController && x != 0) || y != 0, so any
                 // vertical input ramps the speed even without a controller.
-                if((ControlManager.IsController && _lookInput.x != 0 || _lookInput.y != 0))
+                if(ControlManager.IsController && _lookInput.x != 0 || _lookInput.y != 0)
                 {
                     // Ramp up by elapsed time: from startLookSpeed 0.8 the multiplier reaches 1
                     // after about 0.2 seconds of held input, then snaps to exactly 1.
@@ -99,7 +99,6 @@ namespace Gallanix
                     if (cameraYRot >= -90 && cameraYRot <= 90)
                     {
                         rotX += _lookInput.y;
-                        Vector3 newRot = transform.rotation.eulerAngles;
                         // Euler pitch is negated so positive input looks up; yaw and roll are kept
                         // from the current rotation.
                         transform.rotation = Quaternion.Euler(Mathf.Clamp(-cameraYRot, -90, 90), transform.rotation.eulerAngles.y, transform.rotation.eulerAngles.z);

@@ -319,7 +319,7 @@ namespace Gallanix
             }
             // ind is in [1, total]. With weights 2 and 3, an ind of 1–2 picks the first entry and
             // 3–5 picks the second. Zero-weight entries are never picked.
-            int ind = Nyx.Range(1, maxWeight + 01);
+            int ind = Nyx.Range(1, maxWeight + 1);
             int runningWeight = 0;
             foreach (WeightedRandomObject wr in wrl)
             {
