@@ -236,8 +236,8 @@ public class Cave : Level
         {
             // The upper bound has +1, so maxChests itself can be drawn. Each chest takes a different
             // cell, so fewer are visible only when there are fewer cells than chests.
-            int num = Nyx.Range(minChests + Perk.extraChests, maxChests + 1 + Perk.extraChests);
-            for (int i = 0; i < num && chestCells.Count > 0; i++)
+            int chests = Nyx.Range(minChests + Perk.extraChests, maxChests + 1 + Perk.extraChests);
+            for (int i = 0; i < chests && chestCells.Count > 0; i++)
             {
                 Cell cell = Nyx.Choice(chestCells);
                 chestCells.Remove(cell);

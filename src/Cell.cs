@@ -30,17 +30,17 @@ public class Cell : MonoBehaviour {
 	public bool hasRoom;
 	public bool active;
 
-	void SetCollider(bool a) {
+	void SetCollider(bool on) {
 		if (collide == null)
 			collide = GetComponent<BoxCollider>();
 
-		collide.enabled = a;
+		collide.enabled = on;
 	}
 
-	void SetRenderer(bool a) {
+	void SetRenderer(bool on) {
 		if (rend == null)
 			rend = GetComponent<MeshRenderer>();
 
-		rend.enabled = a;
+		rend.enabled = on;
 	}
 }

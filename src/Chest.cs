@@ -50,8 +50,8 @@ public class Chest : MonoBehaviour {
 	}
 
 	public IEnumerator OpenChest() {
-		var v = Quaternion.LookRotation((Player.position - transform.position).normalized);
-		var look = Quaternion.Euler(transform.rotation.x, v.eulerAngles.y + 90, transform.rotation.z);
+		var toPlayer = Quaternion.LookRotation((Player.position - transform.position).normalized);
+		var look = Quaternion.Euler(transform.rotation.x, toPlayer.eulerAngles.y + 90, transform.rotation.z);
 		var start = transform.rotation;
 		opened = true;
 		float elapsed = 0;

@@ -21,10 +21,10 @@ public class Chunk : MonoBehaviour {
 	/// </summary>
 	public bool topExit {
 		get {
-			return te;
+			return _topExit;
 		}
 		set {
-			te = value;
+			_topExit = value;
 			for (int x = 0; x < size.x; x ++) {
 				for (int y = 0; y < size.y; y++) {
 					for (int z = 0; z < size.z; z++) {
@@ -39,10 +39,10 @@ public class Chunk : MonoBehaviour {
 
 	public bool bottomExit {
 		get {
-			return be;
+			return _bottomExit;
 		}
 		set {
-			be = value;
+			_bottomExit = value;
 			for (int x = 0; x < size.x; x ++) {
 				for (int y = 0; y < size.y; y++) {
 					for (int z = 0; z < size.z; z++) {
@@ -60,10 +60,10 @@ public class Chunk : MonoBehaviour {
 	/// </summary>
 	public bool leftExit {
 		get {
-			return le;
+			return _leftExit;
 		}
 		set {
-			le = value;
+			_leftExit = value;
 			for (int x = 0; x < size.x; x ++) {
 				for (int y = 0; y < size.y; y++) {
 					for (int z = 0; z < size.z; z++) {
@@ -77,10 +77,10 @@ public class Chunk : MonoBehaviour {
 	}
 	public bool rightExit {
 		get {
-			return re;
+			return _rightExit;
 		}
 		set {
-			re = value;
+			_rightExit = value;
 			for (int x = 0; x < size.x; x ++) {
 				for (int y = 0; y < size.y; y++) {
 					for (int z = 0; z < size.z; z++) {
@@ -94,10 +94,10 @@ public class Chunk : MonoBehaviour {
 	}
 	public bool frontExit {
 		get {
-			return fe;
+			return _frontExit;
 		}
 		set {
-			fe = value;
+			_frontExit = value;
 			for (int x = 0; x < size.x; x ++) {
 				for (int y = 0; y < size.y; y++) {
 					for (int z = 0; z < size.z; z++) {
@@ -111,10 +111,10 @@ public class Chunk : MonoBehaviour {
 	}
 	public bool backExit {
 		get {
-			return ke;
+			return _backExit;
 		}
 		set {
-			ke = value;
+			_backExit = value;
 			for (int x = 0; x < size.x; x ++) {
 				for (int y = 0; y < size.y; y++) {
 					for (int z = 0; z < size.z; z++) {
@@ -126,12 +126,12 @@ public class Chunk : MonoBehaviour {
 			}
 		}
 	}
-	bool te;
-	bool be;
-	bool le;
-	bool re;
-	bool fe;
-	bool ke;
+	bool _topExit;
+	bool _bottomExit;
+	bool _leftExit;
+	bool _rightExit;
+	bool _frontExit;
+	bool _backExit;
 
 	public void SetColor(Color c) {
 		mat.color = c;
@@ -289,22 +289,22 @@ public class Chunk : MonoBehaviour {
 	/// this belongs after PlaceDecorators.
 	/// </summary>
 	public void PlaceChest() {
-		var chests = new List<Cell>();
+		var chestCells = new List<Cell>();
 
 		for (int x = 0; x < size.x; x++) {
 			for (int y = 0; y < size.y; y++) {
 				for (int z = 0; z < size.z; z++) {
 					if (cells[x, y, z].isActive && !cells[x, y, z].hasTopDecorator && !cells[x, y, z].chest.gameObject.activeSelf) {
 						if (!HasNeighborOnTop(cells[x, y, z])) {
-							chests.Add(cells[x, y, z]);
+							chestCells.Add(cells[x, y, z]);
 						}
 					}
 				}
 			}
 		}
 
-		if (chests.Count > 0) {
-			Nyx.Choice(chests).chest.gameObject.SetActive(true);
+		if (chestCells.Count > 0) {
+			Nyx.Choice(chestCells).chest.gameObject.SetActive(true);
 		}
 	}
 

@@ -43,8 +43,8 @@ public class Decorator : MonoBehaviour {
 	internal void Start() {
 		transform.localRotation = Quaternion.Euler(Nyx.Choice(rotations));
 
-		float a = Nyx.Range(-sizeRange, sizeRange);
+		float jitter = Nyx.Range(-sizeRange, sizeRange);
 
-		transform.localScale += new Vector3(a, a, a);
+		transform.localScale += new Vector3(jitter, jitter, jitter);
     }
 }

@@ -124,11 +124,11 @@ public class Enemy : Actor
         Level.level.enemyCount--;
 
         //Spawn a fire-and-forget explosion prefab
-        DeathExplosion d = Instantiate(deathExplosionPrefab, this.transform.position,
+        DeathExplosion explosion = Instantiate(deathExplosionPrefab, this.transform.position,
                                                 Quaternion.identity, Level.level.transform);
         // The explosion is parented to the level, not the enemy, so it survives the Destroy that
         // follows OnDeath.
-        d.Explode(GameSettings.enemyColor);
+        explosion.Explode(GameSettings.enemyColor);
         //Play death noise
         AudioManager.PlayClip(deathSound, transform.position);
 
@@ -144,11 +144,11 @@ public class Enemy : Actor
             // the pieces fall and settle.
             GameObject corpse = Instantiate(graphics.gameObject, transform.position + Nyx.InsideUnitSphere,Quaternion.identity, Level.level.transform);
             corpse.AddComponent<SphereCollider>();
-            var r = corpse.AddComponent<Rigidbody>();
+            var corpseBody = corpse.AddComponent<Rigidbody>();
             corpse.GetComponent<MeshRenderer>().material.color = GameSettings.deadEnemyColor;
             // InsideUnitCircleV3 has z = 0, so the burst only pushes in the XY plane.
-            r.AddForce(Nyx.InsideUnitCircleV3 * 500f);
-            r.mass = 25f;
+            corpseBody.AddForce(Nyx.InsideUnitCircleV3 * 500f);
+            corpseBody.mass = 25f;
             float scaleMult = Nyx.Range(minCorpseSize, maxCorpseSize);
             corpse.transform.localScale = new Vector3(scaleMult, scaleMult, scaleMult);
             corpse.layer = 11; //Bodies layer
@@ -166,16 +166,16 @@ public class Enemy : Actor
             //Give it some initial burst
             e.rigid.AddForce(Nyx.InsideUnitCircleV3 * 500f);
         }
-        foreach (Drop d1 in possibleDrops)
+        foreach (Drop dropPrefab in possibleDrops)
         {
             // Each drop type rolls independently, so one death can produce several types.
-            if (Nyx.value < d1.GetDropChance())
+            if (Nyx.value < dropPrefab.GetDropChance())
             {
                 // Adding 1 to maxNumber makes the count include maxNumber.
-                for (int i = 0, count = Nyx.Range(d1.minNumber, d1.maxNumber + 1); i < count; ++i)
+                for (int i = 0, count = Nyx.Range(dropPrefab.minNumber, dropPrefab.maxNumber + 1); i < count; ++i)
                 {
 
-                    Drop drop = Instantiate(d1, transform.position + Nyx.InsideUnitSphere,
+                    Drop drop = Instantiate(dropPrefab, transform.position + Nyx.InsideUnitSphere,
                                             Quaternion.identity, Level.level.transform);
                     //Give it some initial burst
                     Rigidbody rigid = drop.GetComponent<Rigidbody>();

@@ -37,11 +37,11 @@ public class Islands : Level
 
         for (int x = 0; x < size.x; x++)
         {
-            for (int y = 0; y < size.z; y++)
+            for (int z = 0; z < size.z; z++)
             {
-                if (!map[x, y].isActive)
+                if (!map[x, z].isActive)
                 {
-                    exitLocations.Add(map[x, y].transform.position);
+                    exitLocations.Add(map[x, z].transform.position);
                 }
             }
         }
@@ -105,7 +105,7 @@ public class Islands : Level
         for(int i = 1; i < size.y; i++)
         {
             offset = Nyx.Range(-100f, 100f);
-            float offset2 = Nyx.Range(-100f, 100f);
+            float heightOffset = Nyx.Range(-100f, 100f);
             for (int x = 0; x < size.x; x++)
             {
                 for(int z = 0; z < size.z; z++)
@@ -113,7 +113,7 @@ public class Islands : Level
                     float val = Noise.Perlin2D((x + offset) / 10f, (z + offset) / 10f, 1f);
                     if (val > 0)
                     {
-                        map[x, z].transform.position = new Vector3(x, (baseHeightMultiplier * i) + Noise.Perlin2D((x + offset2) / 10f, (z + offset2) / 10f, 1f), z);
+                        map[x, z].transform.position = new Vector3(x, (baseHeightMultiplier * i) + Noise.Perlin2D((x + heightOffset) / 10f, (z + heightOffset) / 10f, 1f), z);
                     }
 
                     // Exit candidates are gathered on the final layer, from empty tiles only.
@@ -208,8 +208,8 @@ public class Islands : Level
 
         if (chestCells.Count > 0)
         {
-            int num = Nyx.Range(minChests + Perk.extraChests, maxChests + 1 + Perk.extraChests);
-            for (int i = 0; i < num && chestCells.Count > 0; i++)
+            int chests = Nyx.Range(minChests + Perk.extraChests, maxChests + 1 + Perk.extraChests);
+            for (int i = 0; i < chests && chestCells.Count > 0; i++)
             {
                 Cell cell = Nyx.Choice(chestCells);
                 chestCells.Remove(cell);

@@ -98,8 +98,8 @@ public class Maze : Level
             yield return null;
         }
 
-        int num = Nyx.Range(minChests + Perk.extraChests, maxChests + 1 + Perk.extraChests);
-        for (int i = 0; i < num; i++)
+        int chests = Nyx.Range(minChests + Perk.extraChests, maxChests + 1 + Perk.extraChests);
+        for (int i = 0; i < chests; i++)
         {
             Nyx.Choice(chunks).PlaceChest();
         }

@@ -13,18 +13,18 @@ public class MeleeEnemy : Enemy {
     public float hitDelay = 1;
     private bool canHit = true;
 
-    private float maxVelocity = 7;
+    private float velocityCap = 7;
 
     void Update() {
         base.Update();
         float dist = Vector3.Distance(transform.position, Player.position);
         // The speed cap drops as the player gets closer: at distance 2 it is half of velocityMax,
         // at 1 or less it is 0.
-        maxVelocity = Mathf.Lerp(velocityMax, 0, (1 / dist));
+        velocityCap = Mathf.Lerp(velocityMax, 0, (1 / dist));
         if (!GameManager.paused) {
             graphics.Rotate(0, Time.deltaTime * rotationSpeed, 0);
             if (PlayerInLineOfSight(transform.position)) {
-                if (rigid.velocity.magnitude <= maxVelocity) {
+                if (rigid.velocity.magnitude <= velocityCap) {
                     // The force grows with distance because the offset is not normalized.
                     rigid.AddForce((Player.position - transform.position) * acceleration);
                 }

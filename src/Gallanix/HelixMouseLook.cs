@@ -86,22 +86,22 @@ namespace Gallanix
                 if (canRotate)
                 {
                     characterBody.transform.Rotate(0, _lookInput.x, 0);
-                    float cameraYRot = rotX + _lookInput.y;
+                    float cameraPitch = rotX + _lookInput.y;
                     // Inversion flips only the candidate angle; rotX still accumulates the raw
                     // input.
                     if (invertLook)
                     {
-                        cameraYRot *= -1;
+                        cameraPitch *= -1;
                         
                     }
                     // Frames whose candidate pitch would pass straight up or down are dropped
                     // entirely rather than clamped.
-                    if (cameraYRot >= -90 && cameraYRot <= 90)
+                    if (cameraPitch >= -90 && cameraPitch <= 90)
                     {
                         rotX += _lookInput.y;
                         // Euler pitch is negated so positive input looks up; yaw and roll are kept
                         // from the current rotation.
-                        transform.rotation = Quaternion.Euler(Mathf.Clamp(-cameraYRot, -90, 90), transform.rotation.eulerAngles.y, transform.rotation.eulerAngles.z);
+                        transform.rotation = Quaternion.Euler(Mathf.Clamp(-cameraPitch, -90, 90), transform.rotation.eulerAngles.y, transform.rotation.eulerAngles.z);
                     }
 
                 }

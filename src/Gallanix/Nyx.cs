@@ -311,15 +311,15 @@ namespace Gallanix
           this System.Collections.Generic.List<WeightedRandomObject> wrl)
         {
             InitializeIfNot();
-            int maxWeight = 0;
+            int totalWeight = 0;
             foreach (WeightedRandomObject wro in wrl)
             {
-                maxWeight += wro.weight;
+                totalWeight += wro.weight;
 
             }
             // ind is in [1, total]. With weights 2 and 3, an ind of 1–2 picks the first entry and
             // 3–5 picks the second. Zero-weight entries are never picked.
-            int ind = Nyx.Range(1, maxWeight + 1);
+            int ind = Nyx.Range(1, totalWeight + 1);
             int runningWeight = 0;
             foreach (WeightedRandomObject wr in wrl)
             {
